@@ -1,0 +1,31 @@
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+
+namespace System.Windows.Controls
+{
+    public class ToolStripButton : ToolStripItem
+    {
+        public event RoutedEventHandler Click;
+
+        public ToolStripButton()
+        {
+            this.DefaultStyleKey = typeof(ToolStripButton);
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+
+            Button button = null;
+            if (this.Click != null && this.GetTemplateChild("PART_Button") != null && (button = this.GetTemplateChild("PART_Button") as Button) != null)
+            {
+                var eventHanders = this.Click.GetInvocationList();
+                eventHanders.ToList().ForEach(handler => button.Click += handler as RoutedEventHandler);
+            }
+        }
+
+    }
+}
