@@ -1,0 +1,115 @@
+// Stands in for the rest of the Silverlight runtime that the project names: the dispatcher (one queue that
+// the host runs), data binding (Source and a property path, one step deep), automation's accelerator key,
+// and System.Windows.Ink, which the files only name in a using.
+using System.Collections.Generic;
+using System.Globalization;
+using System.Windows.Markup;
+
+namespace System.Windows.Threading
+{
+    public class Dispatcher
+    {
+        private static readonly Queue<Action> _queue = new Queue<Action>();
+
+        internal static readonly Dispatcher Current = new Dispatcher();
+
+        private Dispatcher()
+        {
+        }
+
+        public DispatcherOperation BeginInvoke(Action a)
+        {
+            _queue.Enqueue(a);
+            return new DispatcherOperation();
+        }
+
+        public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
+        {
+            return BeginInvoke(() => d.DynamicInvoke(args));
+        }
+
+        // Runs what is queued, and what that queues, each call guarded (rule 11).
+        internal static void Run()
+        {
+            while (_queue.Count > 0)
+                Application.Guard(_queue.Dequeue());
+        }
+    }
+
+    public sealed class DispatcherOperation
+    {
+        internal DispatcherOperation()
+        {
+        }
+    }
+}
+
+namespace System.Windows.Data
+{
+    public enum BindingMode
+    {
+        OneWay = 1,
+        OneTime = 2,
+        TwoWay = 3
+    }
+
+    public interface IValueConverter
+    {
+        object Convert(object value, Type targetType, object parameter, CultureInfo culture);
+        object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
+    }
+
+    public class Binding
+    {
+        public Binding(string path)
+        {
+            Path = new PropertyPath(path);
+            Mode = BindingMode.OneWay;
+        }
+
+        public PropertyPath Path { get; set; }
+        public BindingMode Mode { get; set; }
+        public object Source { get; set; }
+
+        // The target takes the source's value now and, unless OneTime, as it changes; TwoWay writes changes back.
+        internal void Attach(DependencyObject target, DependencyProperty property)
+        {
+            var source = Source as DependencyObject;
+            var sourceProperty = source == null ? null : DependencyProperty.Find(source.GetType(), Path.Path);
+            target.SetValue(property, XamlLoader.GetMember(Source, Path.Path));
+            if (Mode != BindingMode.OneTime && sourceProperty != null)
+                source.ValueChanged += changed =>
+                {
+                    if (changed == sourceProperty)
+                        target.SetValue(property, source.GetValue(sourceProperty));
+                };
+            if (Mode == BindingMode.TwoWay)
+                target.ValueChanged += changed =>
+                {
+                    if (changed == property)
+                        XamlLoader.SetMember(Source, Path.Path, target.GetValue(property));
+                };
+        }
+    }
+}
+
+namespace System.Windows.Automation
+{
+    public static class AutomationProperties
+    {
+        public static readonly DependencyProperty AcceleratorKeyProperty =
+            DependencyProperty.RegisterAttached("AcceleratorKey", typeof(string), typeof(AutomationProperties), null);
+
+        public static void SetAcceleratorKey(DependencyObject element, string value)
+        {
+            element.SetValue(AcceleratorKeyProperty, value);
+        }
+    }
+}
+
+namespace System.Windows.Ink
+{
+    public sealed class Stroke
+    {
+    }
+}
