@@ -135,10 +135,11 @@ namespace System.Windows.Input
                 Bubble(_over[0], "MouseLeftButtonUp", new MouseButtonEventArgs());
         }
 
-        // Rule 10: the keys go down in order and up in reverse; a modifier is held from its KeyDown to its KeyUp.
+        // Rule 10: to the focused element in the root visual's tree, else the root visual; the keys go down in order and up in reverse; a modifier is held from its KeyDown to its KeyUp.
         internal static void Chord(IList<Key> keys)
         {
-            var target = Focused ?? Application.Current.RootVisual;
+            var root = Application.Current.RootVisual;
+            var target = Route(Focused).Contains(root) ? Focused : root;
             foreach (var key in keys)
             {
                 Modifiers |= ModifierOf(key);
