@@ -27,6 +27,25 @@ namespace Tests
         }
 
         [Fact]
+        public void ClickingAGroupItemChecksOnlyItAndKeepsItChecked()
+        {
+            var plugin = Harness.StartApp();
+            var view = plugin.PageMenu().Items.Item("View");
+            foreach (var name in new[] { "Group 1", "Group 2", "Group 3" })
+                view.Items.Item(name).GroupName = "groups";
+
+            plugin.Click("View");
+            plugin.Click("Group 1");
+            plugin.Click("View");
+            plugin.Click("Group 2");
+            Assert.False(view.Items.Item("Group 1").IsChecked);
+            plugin.Click("View");
+            plugin.Click("Group 2");
+
+            Assert.True(view.Items.Item("Group 2").IsChecked);
+        }
+
+        [Fact]
         public void FullScreenTogglesTheHostsFullScreen()
         {
             var plugin = Harness.StartApp();

@@ -101,7 +101,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { return TemplateRoot == null ? Enumerable.Empty<UIElement>() : new UIElement[] { TemplateRoot }; }
+            get { return Tree.Only(TemplateRoot); }
         }
     }
 
@@ -139,7 +139,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { return TemplateRoot != null || _shown == null ? base.VisualChildren : new[] { _shown }; }
+            get { return TemplateRoot != null ? base.VisualChildren : Tree.Only(_shown); }
         }
     }
 
@@ -161,7 +161,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { return _shown == null ? Enumerable.Empty<UIElement>() : new[] { _shown }; }
+            get { return Tree.Only(_shown); }
         }
     }
 
@@ -173,17 +173,12 @@ namespace System.Windows.Controls
         public UIElement Content
         {
             get { return _content; }
-            set
-            {
-                Tree.Detach(this, _content);
-                _content = value;
-                Tree.Attach(this, value, true);
-            }
+            set { _content = Tree.Replace(this, _content, value); }
         }
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { return _content == null ? Enumerable.Empty<UIElement>() : new[] { _content }; }
+            get { return Tree.Only(_content); }
         }
     }
 
@@ -352,7 +347,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { return _panel == null ? Enumerable.Empty<UIElement>() : new UIElement[] { _panel }; }
+            get { return Tree.Only(_panel); }
         }
     }
 
@@ -432,12 +427,7 @@ namespace System.Windows.Controls
         public UIElement Child
         {
             get { return _child; }
-            set
-            {
-                Tree.Detach(this, _child);
-                _child = value;
-                Tree.Attach(this, value, true);
-            }
+            set { _child = Tree.Replace(this, _child, value); }
         }
 
         public Thickness BorderThickness { get; set; }
@@ -447,7 +437,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { return _child == null ? Enumerable.Empty<UIElement>() : new[] { _child }; }
+            get { return Tree.Only(_child); }
         }
     }
 
@@ -499,12 +489,7 @@ namespace System.Windows.Controls.Primitives
         public UIElement Child
         {
             get { return _child; }
-            set
-            {
-                Tree.Detach(this, _child);
-                _child = value;
-                Tree.Attach(this, value, true);
-            }
+            set { _child = Tree.Replace(this, _child, value); }
         }
 
         public double HorizontalOffset { get; set; }
@@ -526,7 +511,7 @@ namespace System.Windows.Controls.Primitives
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { return _child == null ? Enumerable.Empty<UIElement>() : new[] { _child }; }
+            get { return Tree.Only(_child); }
         }
     }
 }

@@ -190,6 +190,18 @@ namespace System.Windows
                 ((UIElement)child).VisualParent = null;
         }
 
+        internal static UIElement Replace(UIElement owner, UIElement old, UIElement value)
+        {
+            Detach(owner, old);
+            Attach(owner, value, true);
+            return value;
+        }
+
+        internal static IEnumerable<UIElement> Only(UIElement element)
+        {
+            return element == null ? Enumerable.Empty<UIElement>() : new[] { element };
+        }
+
         internal static IEnumerable<UIElement> Descendants(UIElement root)
         {
             yield return root;
@@ -214,13 +226,6 @@ namespace System.Windows
         {
             Tree.Attach(_owner, item, _display);
             base.InsertItem(index, item);
-        }
-
-        protected override void SetItem(int index, T item)
-        {
-            Tree.Detach(_owner, this[index]);
-            Tree.Attach(_owner, item, _display);
-            base.SetItem(index, item);
         }
 
         protected override void RemoveItem(int index)
