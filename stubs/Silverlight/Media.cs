@@ -29,7 +29,7 @@ namespace System.Windows.Media
             Source = familyName;
         }
 
-        public string Source { get; private set; }
+        internal string Source { get; private set; }
     }
 
     public abstract class ImageSource : DependencyObject
@@ -74,7 +74,7 @@ namespace System.Windows.Media.Imaging
             UriSource = uriSource;
         }
 
-        public Uri UriSource { get; set; }
+        internal Uri UriSource { get; private set; }
     }
 }
 

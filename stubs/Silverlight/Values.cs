@@ -121,10 +121,10 @@ namespace System.Windows
             BottomLeft = bottomLeft;
         }
 
-        public double TopLeft { get; set; }
-        public double TopRight { get; set; }
-        public double BottomRight { get; set; }
-        public double BottomLeft { get; set; }
+        internal double TopLeft { get; private set; }
+        internal double TopRight { get; private set; }
+        internal double BottomRight { get; private set; }
+        internal double BottomLeft { get; private set; }
     }
 
     public enum GridUnitType
@@ -153,8 +153,8 @@ namespace System.Windows
             get { return new GridLength(1, GridUnitType.Auto); }
         }
 
-        public double Value { get; private set; }
-        public GridUnitType GridUnitType { get; private set; }
+        internal double Value { get; private set; }
+        internal GridUnitType GridUnitType { get; private set; }
     }
 
     public struct Duration
@@ -165,7 +165,7 @@ namespace System.Windows
             TimeSpan = timeSpan;
         }
 
-        public TimeSpan TimeSpan { get; private set; }
+        internal TimeSpan TimeSpan { get; private set; }
     }
 
     public class PropertyPath
@@ -175,7 +175,7 @@ namespace System.Windows
             Path = path;
         }
 
-        public string Path { get; private set; }
+        internal string Path { get; private set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
