@@ -106,62 +106,53 @@ namespace System.Windows.Controls
     }
 
     // What a ContentControl or ContentPresenter shows: an element as it is, anything else in a TextBlock of its own.
-    internal static class ContentView
+    internal sealed class ContentView
     {
-        internal static UIElement Show(UIElement host, object oldContent, UIElement oldShown, object content)
+        internal object Content;
+        internal UIElement Shown;
+
+        internal void Set(UIElement host, object content)
         {
-            Tree.Detach(host, oldContent);
-            if (oldShown != null && oldShown.VisualParent == host)
-                oldShown.VisualParent = null;
-            if (content == null)
-                return null;
-            var shown = content as UIElement ?? new TextBlock() { Text = content.ToString() };
-            Tree.Attach(host, shown, true);
-            return shown;
+            Tree.Detach(host, Content);
+            if (Shown != null && Shown.VisualParent == host)
+                Shown.VisualParent = null;
+            Content = content;
+            Shown = content == null ? null : content as UIElement ?? new TextBlock() { Text = content.ToString() };
+            Tree.Attach(host, Shown, true);
         }
     }
 
     [ContentProperty("Content")]
     public class ContentControl : Control
     {
-        private object _content;
-        private UIElement _shown;
+        private readonly ContentView _view = new ContentView();
 
         public object Content
         {
-            get { return _content; }
-            set
-            {
-                _shown = ContentView.Show(this, _content, _shown, value);
-                _content = value;
-            }
+            get { return _view.Content; }
+            set { _view.Set(this, value); }
         }
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { return TemplateRoot != null ? base.VisualChildren : Tree.Only(_shown); }
+            get { return TemplateRoot != null ? base.VisualChildren : Tree.Only(_view.Shown); }
         }
     }
 
     [ContentProperty("Content")]
     public class ContentPresenter : FrameworkElement
     {
-        private object _content;
-        private UIElement _shown;
+        private readonly ContentView _view = new ContentView();
 
         public object Content
         {
-            get { return _content; }
-            set
-            {
-                _shown = ContentView.Show(this, _content, _shown, value);
-                _content = value;
-            }
+            get { return _view.Content; }
+            set { _view.Set(this, value); }
         }
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { return Tree.Only(_shown); }
+            get { return Tree.Only(_view.Shown); }
         }
     }
 
