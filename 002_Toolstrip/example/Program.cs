@@ -33,9 +33,15 @@ namespace ToolStripsExample
             var overrun = plugin.Find("»");
             var highlight = (UIElement)((FrameworkElement)VisualTreeHelper.GetParent(overrun)).FindName("Highlight");
             plugin.MoveTo(overrun);
-            Console.WriteLine("overrun button on enter: highlight opacity {0}", highlight.Opacity);
+            Console.WriteLine("overrun button on enter: {0}", State(highlight));
             plugin.MoveTo(plugin.Find("Cut"));
-            Console.WriteLine("overrun button on leave: highlight opacity {0}", highlight.Opacity);
+            Console.WriteLine("overrun button on leave: {0}", State(highlight));
+        }
+
+        // The template's MouseOver state shows the highlight, its Normal state hides it.
+        private static string State(UIElement highlight)
+        {
+            return string.Format("{0} (highlight opacity {1})", highlight.Opacity == 1 ? "MouseOver" : "Normal", highlight.Opacity);
         }
 
         private static ToolStrip Strip(string header, double width, int row, params string[] buttons)
