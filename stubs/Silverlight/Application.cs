@@ -131,7 +131,7 @@ namespace System.Windows
         internal void ApplyTo(DependencyObject target)
         {
             foreach (var setter in Setters.Where(s => !target.HasLocalValue(s.Property)))
-                target.SetValue(setter.Property, setter.Value is string ? XamlLoader.Convert((string)setter.Value, setter.Property.PropertyType, null, null, null) : setter.Value);
+                target.SetValue(setter.Property, setter.Value);
         }
     }
 

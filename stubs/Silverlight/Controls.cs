@@ -29,9 +29,6 @@ namespace System.Windows.Controls
         public Control()
         {
             IsEnabled = true;
-            FontFamily = new FontFamily("Portable User Interface");
-            FontSize = 11;
-            Foreground = new SolidColorBrush("Black");
         }
 
         protected object DefaultStyleKey { get; set; }

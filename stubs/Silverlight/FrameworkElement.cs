@@ -93,8 +93,6 @@ namespace System.Windows
         {
             Width = double.NaN;
             Height = double.NaN;
-            HorizontalAlignment = HorizontalAlignment.Stretch;
-            VerticalAlignment = VerticalAlignment.Stretch;
         }
 
         public DependencyObject Parent

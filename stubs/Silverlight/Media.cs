@@ -24,12 +24,6 @@ namespace System.Windows.Media
 
     public class FontFamily
     {
-        public FontFamily(string familyName)
-        {
-            Source = familyName;
-        }
-
-        internal string Source { get; private set; }
     }
 
     public abstract class ImageSource : DependencyObject

@@ -49,7 +49,6 @@ namespace System.Windows.Data
     public enum BindingMode
     {
         OneWay = 1,
-        OneTime = 2,
         TwoWay = 3
     }
 
@@ -71,13 +70,13 @@ namespace System.Windows.Data
         public BindingMode Mode { get; set; }
         public object Source { get; set; }
 
-        // The target takes the source's value now and, unless OneTime, as it changes; TwoWay writes changes back.
+        // The target takes the source's value now and as it changes; TwoWay writes changes back.
         internal void Attach(DependencyObject target, DependencyProperty property)
         {
             var source = Source as DependencyObject;
             var sourceProperty = source == null ? null : DependencyProperty.Find(source.GetType(), Path.Path);
             target.SetValue(property, XamlLoader.GetMember(Source, Path.Path));
-            if (Mode != BindingMode.OneTime && sourceProperty != null)
+            if (sourceProperty != null)
                 source.ValueChanged += changed =>
                 {
                     if (changed == sourceProperty)

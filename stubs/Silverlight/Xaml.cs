@@ -1,6 +1,7 @@
 // Stands in for Silverlight's XAML parser (System.Windows.Markup) as rule 3 says: object elements, attributes,
-// property elements, content properties, x:Name and x:Key, event attributes and {TemplateBinding}. Leaves out
-// other markup extensions ({Binding}, {StaticResource}), text content, x:Uid and compiled XAML.
+// property elements, content properties, x:Name, event attributes and {TemplateBinding}; a dictionary keys its
+// styles by TargetType. Leaves out other markup extensions ({Binding}, {StaticResource}), text content, x:Key,
+// x:Uid and compiled XAML.
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -145,9 +146,8 @@ namespace System.Windows.Markup
             foreach (var xaml in elements)
             {
                 var value = Create(xaml, context, null, styleTarget);
-                var key = xaml.Attribute(XName.Get("Key", XamlNamespace));
                 if (current is IDictionary)
-                    ((IDictionary)current).Add(key != null ? key.Value : (object)((Style)value).TargetType, value);
+                    ((IDictionary)current).Add(((Style)value).TargetType, value);
                 else if (current is IList && !(value is IList))
                     ((IList)current).Add(value);
                 else
@@ -163,8 +163,7 @@ namespace System.Windows.Markup
                 if (name == "Name")
                 {
                     context.Scope[attribute.Value] = target;
-                    if (FindProperty(target.GetType(), "Name") != null)
-                        SetMember(target, "Name", attribute.Value);
+                    SetMember(target, "Name", attribute.Value);
                 }
                 return;
             }
@@ -246,7 +245,7 @@ namespace System.Windows.Markup
         }
 
         // Attribute text to the property's type (rule 3).
-        internal static object Convert(string text, Type type, XElement xaml, Context context, Type styleTarget)
+        private static object Convert(string text, Type type, XElement xaml, Context context, Type styleTarget)
         {
             type = Nullable.GetUnderlyingType(type) ?? type;
             if (type == typeof(string) || type == typeof(object))
@@ -256,13 +255,10 @@ namespace System.Windows.Markup
             if (type.IsPrimitive)
                 return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
             if (type == typeof(Thickness))
-            {
-                var n = text.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-                return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
-            }
+                return new Thickness(double.Parse(text, CultureInfo.InvariantCulture));
             if (type == typeof(GridLength))
                 return text == "Auto" ? GridLength.Auto
-                    : text.EndsWith("*") ? new GridLength(text == "*" ? 1 : double.Parse(text.TrimEnd('*'), CultureInfo.InvariantCulture), GridUnitType.Star)
+                    : text == "*" ? new GridLength(1, GridUnitType.Star)
                     : new GridLength(double.Parse(text, CultureInfo.InvariantCulture));
             if (typeof(Brush).IsAssignableFrom(type))
                 return new SolidColorBrush(text);
