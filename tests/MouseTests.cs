@@ -86,7 +86,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AClickOutsideOrCloseAllPopupsClosesTheOpenMenu()
+        public void AClickOutsideClosesTheOpenMenuAndCtrlDownOpensItAgain()
         {
             var plugin = Harness.StartApp();
             var view = plugin.PageMenu().Items.Item("View");
@@ -94,9 +94,21 @@ namespace Tests
             plugin.Click("View");
             plugin.ClickOn(((UserControl)plugin.App.RootVisual).Content);
             Assert.False(view.Popup.IsOpen);
+            plugin.Key("Ctrl");
+            plugin.Key("Down");
+
+            Assert.True(view.Popup.IsOpen);
+        }
+
+        [Fact]
+        public void CloseAllPopupsClosesTheOpenMenu()
+        {
+            var plugin = Harness.StartApp();
+            var view = plugin.PageMenu().Items.Item("View");
 
             plugin.Click("View");
             Menu.CloseAllPopups();
+
             Assert.False(view.Popup.IsOpen);
         }
     }

@@ -1,8 +1,10 @@
 // Stands in for Silverlight's System.Windows.Input: keys, modifiers and mouse and keyboard events, routed
-// as rules 8 to 10 say. The pointer has no position (GetPosition gives 0,0); no capture, wheel or focus visuals.
+// as rules 8 to 10 say. The pointer has no coordinates: GetPosition gives 0,0 where the pointer is over relativeTo's
+// place (its element under relativeTo's visual parent, no open Popup between) and -1,-1 elsewhere; no capture, wheel or focus visuals.
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 
 namespace System.Windows.Input
 {
@@ -62,19 +64,30 @@ namespace System.Windows.Input
 
     public class MouseEventArgs : RoutedEventArgs
     {
-        internal MouseEventArgs()
+        private UIElement _pointer;
+
+        internal MouseEventArgs(UIElement pointer)
         {
+            _pointer = pointer;
         }
 
         public Point GetPosition(UIElement relativeTo)
         {
-            return new Point(0, 0);
+            for (var element = _pointer; element != null; element = element.VisualParent)
+            {
+                if (element == relativeTo || element == relativeTo.VisualParent)
+                    return new Point(0, 0);
+                if (element is Popup && ((Popup)element).IsOpen)
+                    break;
+            }
+            return new Point(-1, -1);
         }
     }
 
     public sealed class MouseButtonEventArgs : MouseEventArgs
     {
-        internal MouseButtonEventArgs()
+        internal MouseButtonEventArgs(UIElement pointer)
+            : base(pointer)
         {
         }
     }
@@ -106,7 +119,7 @@ namespace System.Windows.Input
         internal static void MoveTo(UIElement target)
         {
             var route = Route(target);
-            var e = new MouseEventArgs();
+            var e = new MouseEventArgs(target);
             foreach (var left in _over.Except(route).ToList())
             {
                 if (left is Control)
@@ -126,13 +139,13 @@ namespace System.Windows.Input
         internal static void Press()
         {
             if (_over.Count > 0)
-                Bubble(_over[0], "MouseLeftButtonDown", new MouseButtonEventArgs());
+                Bubble(_over[0], "MouseLeftButtonDown", new MouseButtonEventArgs(_over[0]));
         }
 
         internal static void Release()
         {
             if (_over.Count > 0)
-                Bubble(_over[0], "MouseLeftButtonUp", new MouseButtonEventArgs());
+                Bubble(_over[0], "MouseLeftButtonUp", new MouseButtonEventArgs(_over[0]));
         }
 
         // Rule 10: to the focused element in the root visual's tree, else the root visual; the keys go down in order and up in reverse; a modifier is held from its KeyDown to its KeyUp.
