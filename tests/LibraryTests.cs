@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -163,6 +164,11 @@ namespace Tests
             plugin.Update();
 
             Assert.Equal("views", item.GroupName);
+            Assert.Equal("views", item.GetThreadDependancyObjectProperty(MenuItem.GroupNameProperty));
+            var fromAnotherThread = Task.Run(() => item.GetThreadDependancyObjectProperty(MenuItem.GroupNameProperty));
+            for (int i = 0; i < 500 && !fromAnotherThread.Wait(10); i++)
+                plugin.Update();
+            Assert.Equal("views", fromAnotherThread.Result);
         }
     }
 }

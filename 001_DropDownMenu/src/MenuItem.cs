@@ -467,8 +467,10 @@ namespace System.Windows.Controls
                     }
                     if (headerText != null)
                         return headerText;
-                    if (child != null && child.GetType() == typeof(FrameworkElement))
-                        FindHeaderControlText(child as FrameworkElement);
+                    if (child != null && child is FrameworkElement)
+                        headerText = FindHeaderControlText(child as FrameworkElement);
+                    if (headerText != null)
+                        return headerText;
                 }
             }
             else
@@ -533,8 +535,10 @@ namespace System.Windows.Controls
                     }
                     if (headerText != null)
                         return headerText;
-                    if (child != null && child.GetType() == typeof(FrameworkElement))
-                        FindAccessKeyHeaderControlText(child as FrameworkElement);
+                    if (child != null && child is FrameworkElement)
+                        headerText = FindAccessKeyHeaderControlText(child as FrameworkElement);
+                    if (headerText != null)
+                        return headerText;
                 }
             }
             return headerText;
@@ -566,8 +570,10 @@ namespace System.Windows.Controls
                     }
                     if (returnElement != null)
                         return returnElement;
-                    if (child != null && child.GetType() == typeof(FrameworkElement))
-                        FindAccessKeyHeaderControlText(child as FrameworkElement);
+                    if (child != null && child is FrameworkElement)
+                        returnElement = FindAccessKeyHeaderControl(child as FrameworkElement);
+                    if (returnElement != null)
+                        return returnElement;
                 }
             }
             return returnElement;
@@ -893,9 +899,11 @@ namespace System.Windows.Controls
             _popup.VerticalOffset = position.Y;
 
             Application.Current.RootVisual.MouseLeftButtonDown += new MouseButtonEventHandler(OnRootVisual_MouseLeftButtonDown);
-            _popup.Closed += (popup_closed, popup_args) =>
+            EventHandler popup_closed_handler = null;
+            _popup.Closed += popup_closed_handler = (popup_closed, popup_args) =>
             {
                 Application.Current.RootVisual.MouseLeftButtonDown -= new MouseButtonEventHandler(OnRootVisual_MouseLeftButtonDown);
+                _popup.Closed -= popup_closed_handler;
             };
             OnPopupOpening(new RoutedEventArgs());
             _popup.IsOpen = true;

@@ -36,6 +36,7 @@ namespace System.Windows
         public Application()
         {
             Current = this;
+            Threading.Dispatcher.Current.Thread = System.Threading.Thread.CurrentThread;
             Host = new SilverlightHost();
             Resources = new ResourceDictionary();
         }

@@ -1,8 +1,9 @@
 // Stands in for the rest of the Silverlight runtime that the project names: the dispatcher (one queue that
-// the host runs), data binding (Source and a property path, one step deep), automation's accelerator key,
-// and System.Windows.Ink, which the files only name in a using.
+// the host runs, on the thread that created the Application), data binding (Source and a property path, one
+// step deep), automation's accelerator key, and System.Windows.Ink, which the files only name in a using.
 using System.Collections.Generic;
 using System.Globalization;
+using System.Threading;
 using System.Windows.Markup;
 
 namespace System.Windows.Threading
@@ -13,13 +14,21 @@ namespace System.Windows.Threading
 
         internal static readonly Dispatcher Current = new Dispatcher();
 
+        internal Thread Thread;
+
         private Dispatcher()
         {
         }
 
+        public bool CheckAccess()
+        {
+            return Thread == Thread.CurrentThread;
+        }
+
         public DispatcherOperation BeginInvoke(Action a)
         {
-            _queue.Enqueue(a);
+            lock (_queue)
+                _queue.Enqueue(a);
             return new DispatcherOperation();
         }
 
@@ -31,8 +40,15 @@ namespace System.Windows.Threading
         // Runs what is queued, and what that queues, each call guarded (rule 11).
         internal static void Run()
         {
-            while (_queue.Count > 0)
-                Application.Guard(_queue.Dequeue());
+            Action next;
+            while ((next = Next()) != null)
+                Application.Guard(next);
+        }
+
+        private static Action Next()
+        {
+            lock (_queue)
+                return _queue.Count > 0 ? _queue.Dequeue() : null;
         }
     }
 

@@ -15,9 +15,9 @@ namespace System.Windows.Controls {
         /// <value>The menu tracker.</value>
         internal MenuTracker _menu_tracker;
         /// <summary>
-        /// All menu instances that have been created.
+        /// Weak references to all menu instances that have been created.
         /// </summary>
-        internal static List<Menu> _instances = new List<Menu>();
+        internal static List<WeakReference> _instances = new List<WeakReference>();
         #endregion
         #region ActivationKeyGestureProperty
         /// <summary>
@@ -45,9 +45,9 @@ namespace System.Windows.Controls {
             Loaded += (RoutedEventHandler)delegate(object sender, RoutedEventArgs e) {
                 _menu_tracker = new MenuTracker(this, this, this.GetRoot(), true);
             };
-            _instances.Add(this);
+            lock (_instances) _instances.Add(new WeakReference(this));
         }
-        ~Menu() { _instances.Remove(this); }
+        ~Menu() { lock (_instances) _instances.RemoveAll(menu => !menu.IsAlive); }
         public void AnimatePopup(Primitives.Popup popup) {
             Media.Animation.Storyboard story = null;
             popup.Child.Opacity = 0;
@@ -74,7 +74,9 @@ namespace System.Windows.Controls {
         /// 使所有的Menu缩回去
         /// </summary>
         public static void CloseAllPopups() {
-            _instances.ForEach(((menu) => {
+            List<Menu> menus;
+            lock (_instances) menus = _instances.Select(menu => menu.Target as Menu).Where(menu => menu != null).ToList();
+            menus.ForEach(((menu) => {
                 try { menu.ClosePopups(); } catch { }
             }));
         }

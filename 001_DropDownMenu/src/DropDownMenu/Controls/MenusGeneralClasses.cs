@@ -124,7 +124,13 @@ namespace System.Windows.Controls {
                     return o.GetValue(property);
                 };
 
-            return o.Dispatcher.BeginInvoke(gtdopph, prop);
+            if (o.Dispatcher.CheckAccess())
+                return gtdopph(prop);
+            object value = null;
+            var done = new System.Threading.ManualResetEvent(false);
+            o.Dispatcher.BeginInvoke(() => { value = gtdopph(prop); done.Set(); });
+            done.WaitOne();
+            return value;
         }
 
         private delegate object GetThreadDependancyObjectPropertyHandler(System.Windows.DependencyProperty prop);

@@ -696,7 +696,7 @@ namespace System.Windows.Controls
                 {
                     item.HidePopup();
                     r.Y -= item.Popup.ActualHeight + r.Height;
-                    item.ShowPopup(new Point(r.X, r.Y));
+                    item.ShowPopup(new Point(r.X - loc.X, r.Y - loc.Y));
                 }
             }
             else
