@@ -46,6 +46,7 @@ namespace Tests
             var strip = Strip(120, 0, "Cut", "Copy", "Paste");
 
             var plugin = Lay(strip);
+            plugin.Update();
 
             Assert.Equal(new[] { Visibility.Visible, Visibility.Visible, Visibility.Collapsed }, strip.Items.OfType<ToolStripItem>().Select(i => i.Visibility));
             Assert.Null(plugin.Find("Paste"));
@@ -58,10 +59,11 @@ namespace Tests
             var clicks = 0;
             ((ToolStripButton)strip.Items[0]).Click += (sender, e) => clicks++;
             var plugin = Lay(strip);
+            ((ToolStripButton)strip.Items[0]).Click += (sender, e) => clicks += 10;
 
             plugin.ClickOn(plugin.Find("Cut"));
 
-            Assert.Equal(1, clicks);
+            Assert.Equal(11, clicks);
         }
 
         [Fact]

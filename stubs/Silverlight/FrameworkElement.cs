@@ -1,5 +1,6 @@
 // Stands in for Silverlight's UIElement and FrameworkElement (System.Windows): the element tree, its
-// events and the layout pass. Renders nothing: sizes are the ones set, transforms are the identity.
+// events and the layout pass. Renders nothing: sizes are the ones set (0 while collapsed), transforms are the
+// identity.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -110,12 +111,12 @@ namespace System.Windows
 
         public double ActualWidth
         {
-            get { return double.IsNaN(Width) ? 0 : Width; }
+            get { return Visibility == Visibility.Collapsed || double.IsNaN(Width) ? 0 : Width; }
         }
 
         public double ActualHeight
         {
-            get { return double.IsNaN(Height) ? 0 : Height; }
+            get { return Visibility == Visibility.Collapsed || double.IsNaN(Height) ? 0 : Height; }
         }
 
         public ResourceDictionary Resources

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,6 +18,9 @@ namespace System.Windows.Controls
         protected StackPanel _itemsPanel;
 
         protected ToolStripOverrunButton _stripButton;
+
+        // An item's width while it was last shown: a collapsed item's ActualWidth is 0.
+        private Dictionary<ToolStripItem, double> _itemWidths = new Dictionary<ToolStripItem, double>();
 
         public ToolStrip()
         {
@@ -101,11 +105,13 @@ namespace System.Windows.Controls
                         var items = this.Items.OfType<ToolStripItem>();
                         items.ToList().ForEach(item =>
                                {
-                                   if (item.ActualWidth + offset_x > size.Width)
+                                   if (item.Visibility == Visibility.Visible) _itemWidths[item] = item.ActualWidth;
+                                   double width = _itemWidths.ContainsKey(item) ? _itemWidths[item] : item.ActualWidth;
+                                   if (width + offset_x > size.Width)
                                        item.Visibility = Visibility.Collapsed;
                                    else item.Visibility = Visibility.Visible;
 
-                                   offset_x += item.ActualWidth;
+                                   offset_x += width;
                                });
                     }
                 }

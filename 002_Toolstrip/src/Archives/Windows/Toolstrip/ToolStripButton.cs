@@ -20,10 +20,9 @@ namespace System.Windows.Controls
             base.OnApplyTemplate();
 
             Button button = null;
-            if (this.Click != null && this.GetTemplateChild("PART_Button") != null && (button = this.GetTemplateChild("PART_Button") as Button) != null)
+            if (this.GetTemplateChild("PART_Button") != null && (button = this.GetTemplateChild("PART_Button") as Button) != null)
             {
-                var eventHanders = this.Click.GetInvocationList();
-                eventHanders.ToList().ForEach(handler => button.Click += handler as RoutedEventHandler);
+                button.Click += (sender, e) => { if (this.Click != null) this.Click(sender, e); };
             }
         }
 
