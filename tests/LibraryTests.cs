@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -165,10 +165,12 @@ namespace Tests
 
             Assert.Equal("views", item.GroupName);
             Assert.Equal("views", item.GetThreadDependancyObjectProperty(MenuItem.GroupNameProperty));
-            var fromAnotherThread = Task.Run(() => item.GetThreadDependancyObjectProperty(MenuItem.GroupNameProperty));
-            for (int i = 0; i < 500 && !fromAnotherThread.Wait(10); i++)
+            object fromAnotherThread = null;
+            var thread = new Thread(() => fromAnotherThread = item.GetThreadDependancyObjectProperty(MenuItem.GroupNameProperty));
+            thread.Start();
+            for (int i = 0; i < 500 && !thread.Join(10); i++)
                 plugin.Update();
-            Assert.Equal("views", fromAnotherThread.Result);
+            Assert.Equal("views", fromAnotherThread);
         }
     }
 }
