@@ -29,7 +29,7 @@ namespace System.Windows.Controls {
                 typeof(MenuKeyGesture),
                 typeof(Menu),
                 new PropertyMetadata(new MenuKeyGesture() { Gesture = Input.Key.Ctrl, ModifierKey = Input.ModifierKeys.None },
-                    (PropertyChangedCallback)delegate(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+                    delegate(DependencyObject d, DependencyPropertyChangedEventArgs e) {
                     }));
         #endregion
         #region Members
@@ -42,7 +42,7 @@ namespace System.Windows.Controls {
         /// </summary>
         public Menu() {
             DefaultStyleKey = typeof(Menu);
-            Loaded += (RoutedEventHandler)delegate(object sender, RoutedEventArgs e) {
+            Loaded += delegate(object sender, RoutedEventArgs e) {
                 _menu_tracker = new MenuTracker(this, this, this.GetRoot(), true);
             };
             lock (_instances) _instances.Add(new WeakReference(this));
@@ -56,7 +56,7 @@ namespace System.Windows.Controls {
 
                 var anime = new Media.Animation.DoubleAnimation() { Duration = dr };
                 story = new Media.Animation.Storyboard() { Duration = dr };
-                story.Children.Add((Media.Animation.Timeline)anime);
+                story.Children.Add(anime);
                 Media.Animation.Storyboard.SetTarget(anime, popup.Child);
                 Media.Animation.Storyboard.SetTargetProperty(anime, new PropertyPath("(UIElement.Opacity)"));
                 anime.To = 1;
@@ -127,7 +127,7 @@ namespace System.Windows.Controls {
         /// Closes all nested menus
         /// </summary>
         internal void ClosePopups() {
-            Linq.Enumerable.ToList(Linq.Enumerable.OfType<MenuItem>(this.Items)).ForEach((item) => {
+            this.Items.OfType<MenuItem>().ToList().ForEach((item) => {
                 _menu_tracker.CloseAllChildPopups(item, true);
             });
         }
