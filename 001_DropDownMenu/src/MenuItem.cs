@@ -193,7 +193,7 @@ namespace System.Windows.Controls
                                 this._PART_SubMenuGrip.Visibility = Visibility.Visible;
                             item.TopLevel = false;
                             item.Menu = this.Menu;
-                            item.ParentItem = (MenuItem)this;
+                            item.ParentItem = this;
                         });
                     }
                     break;
@@ -244,7 +244,7 @@ namespace System.Windows.Controls
                     bool isSeparator = false;
                     if (Header != null)
                         isSeparator = Header.ToString().Equals("-");
-                    _RootElement.Height = (Header != null && Header.ToString().Equals("-")) ? 7 : 26;
+                    _RootElement.Height = isSeparator ? 7 : 26;
                     if (isSeparator)
                     {
                         _PART_Seperator.Visibility = Visibility.Visible;

@@ -35,8 +35,7 @@ namespace DropDownMenu {
                             header = "Unknown";
 
                         this._click_text.Text = string.Format("You have clicked item [{0}]", header);
-                        ((System.Windows.Controls.UserControl)((System.Windows.Application.Current.RootVisual as System.Windows.Controls.UserControl)))
-                          .Focus();
+                        (Application.Current.RootVisual as UserControl).Focus();
                     }
                 }), menu_sender, menu_e);
         }
