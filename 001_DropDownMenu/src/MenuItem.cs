@@ -46,7 +46,7 @@ namespace System.Windows.Controls
         private Menu MenuValue = null;
         private Popup _popup = null;
         private ContentControl _HeaderControl = null;
-        private FrameworkElement _PART_Seperator = null;
+        private FrameworkElement _PART_Separator = null;
         private FrameworkElement _PART_Selected = null;
         private FrameworkElement _PART_Opened = null;
         private FrameworkElement _RootElement = null;
@@ -57,7 +57,7 @@ namespace System.Windows.Controls
         internal MenuTracker _menu_tracker = null;
 
         bool _is_highlighted = false;
-        bool _is_Opended = false;
+        bool _is_opened = false;
 
         public static readonly DependencyProperty CommandProperty =
             DependencyProperty.RegisterAttached("Command", typeof(ICommand), typeof(MenuItem),
@@ -227,7 +227,7 @@ namespace System.Windows.Controls
             _HeaderControl = GetTemplateChild("PART_Header") as ContentControl;
             _PART_LeftBar = GetTemplateChild("PART_LeftBar") as Rectangle;
             _PART_HitTest = GetTemplateChild("PART_HitTest") as Rectangle;
-            _PART_Seperator = GetTemplateChild("PART_Separator") as FrameworkElement;
+            _PART_Separator = GetTemplateChild("PART_Separator") as FrameworkElement;
             _PART_SubMenuGrip = GetTemplateChild("PART_SubMenuGrip") as FrameworkElement;
 
             _menu_tracker = new MenuTracker(this.Menu, this, _popup.Child as FrameworkElement, false);
@@ -247,11 +247,11 @@ namespace System.Windows.Controls
                     _RootElement.Height = isSeparator ? 7 : 26;
                     if (isSeparator)
                     {
-                        _PART_Seperator.Visibility = Visibility.Visible;
+                        _PART_Separator.Visibility = Visibility.Visible;
                     }
                     else
                     {
-                        _PART_Seperator.Visibility = Visibility.Collapsed;
+                        _PART_Separator.Visibility = Visibility.Collapsed;
                     }
                 }
                 if (_HeaderControl != null)
@@ -275,7 +275,7 @@ namespace System.Windows.Controls
                 {
                     (_RootElement as Grid).ColumnDefinitions[2].Width = new GridLength(6.0);
                 }
-                _PART_Seperator.Visibility = Visibility.Collapsed;
+                _PART_Separator.Visibility = Visibility.Collapsed;
                 if (_PART_Opened != null && _PART_Opened is Border)
                 {
                     (_PART_Opened as Border).CornerRadius = new CornerRadius(2.0, 2.0, 0.0, 2.0);
@@ -796,11 +796,11 @@ namespace System.Windows.Controls
         {
             get
             {
-                return _is_Opended;
+                return _is_opened;
             }
             set
             {
-                _is_Opended = value;
+                _is_opened = value;
             }
         }
 
