@@ -17,8 +17,8 @@ namespace System.Windows.Controls {
         /// <summary>
         /// 名称
         /// </summary>
-        private string _id;
-        public string Name { get { return _id; } set { _id = value; } }
+        private string _name;
+        public string Name { get { return _name; } set { _name = value; } }
 
         /// <summary>
         /// 标题

@@ -119,16 +119,16 @@ namespace System.Windows.Controls {
         #region DependencyObjectExtension
         public static object GetThreadDependancyObjectProperty(this System.Windows.DependencyObject o,
             System.Windows.DependencyProperty prop) {
-            GetThreadDependancyObjectPropertyHandler gtdopph = (property) =>
+            GetThreadDependancyObjectPropertyHandler getValue = (property) =>
                 {
                     return o.GetValue(property);
                 };
 
             if (o.Dispatcher.CheckAccess())
-                return gtdopph(prop);
+                return getValue(prop);
             object value = null;
             var done = new System.Threading.ManualResetEvent(false);
-            o.Dispatcher.BeginInvoke(() => { value = gtdopph(prop); done.Set(); });
+            o.Dispatcher.BeginInvoke(() => { value = getValue(prop); done.Set(); });
             done.WaitOne();
             return value;
         }
@@ -136,12 +136,12 @@ namespace System.Windows.Controls {
         private delegate object GetThreadDependancyObjectPropertyHandler(System.Windows.DependencyProperty prop);
 
         public static void SetThreadDependancyObjectProperty(this System.Windows.DependencyObject o, System.Windows.DependencyProperty prop, object value) {
-            SetThreadDependancyObjectPropertyHandler stdopph = (property, val) =>
+            SetThreadDependancyObjectPropertyHandler setValue = (property, val) =>
                 {
                     o.SetValue(property, val);
                 };
 
-            o.Dispatcher.BeginInvoke(stdopph, prop, value);
+            o.Dispatcher.BeginInvoke(setValue, prop, value);
         }
 
         private delegate void SetThreadDependancyObjectPropertyHandler(System.Windows.DependencyProperty prop, object value);
