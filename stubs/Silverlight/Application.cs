@@ -67,7 +67,7 @@ namespace System.Windows
                 Exit(this, EventArgs.Empty);
         }
 
-        // Rule 11: what a handler or a queued call throws goes to UnhandledException; unhandled, it ends the program.
+        // What a handler or a queued call throws goes to UnhandledException; unhandled, it ends the program.
         internal static void Guard(Action action)
         {
             try
@@ -244,7 +244,7 @@ namespace System.Windows.Browser
         {
         }
 
-        // Rule 14: no browser here, so the script is written to standard error.
+        // No browser here, so the script is written to standard error.
         public object Eval(string code)
         {
             Console.Error.WriteLine(code);

@@ -76,7 +76,7 @@ namespace System.Windows.Controls
             OnMouseLeave(e);
         }
 
-        // Rule 4: Template, else the default style's, built with its own name scope, then OnApplyTemplate.
+        // Template, else the default style's, built with its own name scope, then OnApplyTemplate.
         internal void ApplyTemplate()
         {
             if (_templateApplied)
@@ -310,7 +310,7 @@ namespace System.Windows.Controls
         }
     }
 
-    // Rule 5: a panel from the ItemsControl's ItemsPanel (else a StackPanel) holding a container per item.
+    // A panel from the ItemsControl's ItemsPanel (else a StackPanel) holding a container per item.
     public class ItemsPresenter : FrameworkElement
     {
         private Panel _panel;
@@ -444,7 +444,7 @@ namespace System.Windows.Controls
         public FontStretch FontStretch { get; set; }
         public Brush Foreground { get; set; }
 
-        // Rule 13: the text is that of the Runs.
+        // The text is that of the Runs.
         public string Text
         {
             get { return string.Concat(Inlines.OfType<Documents.Run>().Select(run => run.Text)); }

@@ -14,7 +14,7 @@ namespace System.Windows
     {
         private readonly Dictionary<string, Delegate> _handlers = new Dictionary<string, Delegate>();
 
-        // Where the element is placed for display (rule 2): VisualTreeHelper.GetParent and routed events follow it.
+        // Where the element is placed for display: VisualTreeHelper.GetParent and routed events follow it.
         internal UIElement VisualParent;
 
         public UIElement()
@@ -47,7 +47,7 @@ namespace System.Windows
                 _handlers[name] = Delegate.Remove(current, handler);
         }
 
-        // The handlers as they stand now: a handler added while they run waits for the next raising (rule 8).
+        // The handlers as they stand now: a handler added while they run waits for the next raising.
         internal Delegate[] Handlers(string name)
         {
             Delegate current;
@@ -168,7 +168,7 @@ namespace System.Windows
         }
     }
 
-    // Keeps Parent (logical) and VisualParent (display) in step as elements are placed and removed (rule 2).
+    // Keeps Parent (logical) and VisualParent (display) in step as elements are placed and removed.
     internal static class Tree
     {
         internal static void Attach(UIElement owner, object child, bool display)
@@ -241,7 +241,7 @@ namespace System.Windows
         }
     }
 
-    // The layout pass (rule 6) and Loaded (rule 7).
+    // The layout pass and Loaded.
     internal static class LayoutManager
     {
         // The plug-in's content size, given to the root visual.

@@ -1,5 +1,5 @@
-// Stands in for Silverlight's System.Windows.Input: keys, modifiers and mouse and keyboard events, routed
-// as rules 8 to 10 say. The pointer has no coordinates: GetPosition gives 0,0 where the pointer is over relativeTo's
+// Stands in for Silverlight's System.Windows.Input: keys, modifiers and mouse and keyboard events, bubbling
+// up the display tree. The pointer has no coordinates: GetPosition gives 0,0 where the pointer is over relativeTo's
 // place (its element under relativeTo's visual parent, no open Popup between) and -1,-1 elsewhere; no capture, wheel or focus visuals.
 using System.Collections.Generic;
 using System.Linq;
@@ -115,7 +115,7 @@ namespace System.Windows.Input
                 Application.Guard(() => call.handler.DynamicInvoke(call.element, e));
         }
 
-        // Rule 9: leave what the pointer left, enter what it newly entered, then MouseMove bubbling.
+        // Leave what the pointer left, enter what it newly entered, then MouseMove bubbling.
         internal static void MoveTo(UIElement target)
         {
             var route = Route(target);
@@ -148,7 +148,7 @@ namespace System.Windows.Input
                 Bubble(_over[0], "MouseLeftButtonUp", new MouseButtonEventArgs(_over[0]));
         }
 
-        // Rule 10: to the focused element in the root visual's tree, else the root visual; the keys go down in order and up in reverse; a modifier is held from its KeyDown to its KeyUp.
+        // Keys go to the focused element in the root visual's tree, else the root visual; they go down in order and up in reverse; a modifier is held from its KeyDown to its KeyUp.
         internal static void Chord(IList<Key> keys)
         {
             var root = Application.Current.RootVisual;

@@ -113,7 +113,7 @@ namespace System.Windows.Media.Animation
             element.TargetProperty = path;
         }
 
-        // Rule 12: each animation's target property takes its To at once.
+        // Each animation's target property takes its To at once.
         public void Begin()
         {
             foreach (var animation in Children.OfType<DoubleAnimation>().Where(a => a.Target != null && a.TargetProperty != null && a.To.HasValue))

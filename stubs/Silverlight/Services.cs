@@ -37,7 +37,7 @@ namespace System.Windows.Threading
             return BeginInvoke(() => d.DynamicInvoke(args));
         }
 
-        // Runs what is queued, and what that queues, each call guarded (rule 11).
+        // Runs what is queued, and what that queues, each call guarded.
         internal static void Run()
         {
             Action next;

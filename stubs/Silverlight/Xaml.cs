@@ -1,4 +1,4 @@
-// Stands in for Silverlight's XAML parser (System.Windows.Markup) as rule 3 says: object elements, attributes,
+// Stands in for Silverlight's XAML parser (System.Windows.Markup): object elements, attributes,
 // property elements, content properties, x:Name, event attributes and {TemplateBinding}; a dictionary keys its
 // styles by TargetType. Leaves out other markup extensions ({Binding}, {StaticResource}), text content, x:Key,
 // x:Uid and compiled XAML.
@@ -244,7 +244,7 @@ namespace System.Windows.Markup
             return assembly.GetType(parts[0] + "." + name.LocalName, true);
         }
 
-        // Attribute text to the property's type (rule 3).
+        // Attribute text to the property's type.
         private static object Convert(string text, Type type, XElement xaml, Context context, Type styleTarget)
         {
             type = Nullable.GetUnderlyingType(type) ?? type;
