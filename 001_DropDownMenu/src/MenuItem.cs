@@ -410,9 +410,7 @@ namespace System.Windows.Controls
                     && typeof(string) == Header.GetType()
                     && !Header.ToString().Equals("-"))
                 {
-                    TextBlock control = null;
-
-                    control = new TextBlock()
+                    TextBlock control = new TextBlock()
                     {
                         Text = Header.ToString(),
                         FontFamily = this.FontFamily,

@@ -713,8 +713,7 @@ namespace System.Windows.Controls
 
         protected Rect GetPopupBounds(Popup popup)
         {
-            Rect br = new Rect(0, 0, (popup.Child as FrameworkElement).ActualWidth, (popup.Child as FrameworkElement).ActualHeight);
-            return br;
+            return new Rect(0, 0, (popup.Child as FrameworkElement).ActualWidth, (popup.Child as FrameworkElement).ActualHeight);
         }
 
         public void CloseAllChildPopups(MenuItem item, bool IncludeParent)
